@@ -1,0 +1,8 @@
+using DoNotSpy78.model;
+
+namespace DoNotSpy78.repository
+{
+    internal class RegistrySettingRepository
+    {
+    }
+}

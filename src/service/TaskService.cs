@@ -1,0 +1,6 @@
+namespace DoNotSpy78.service
+{
+    internal class TaskService
+    {
+    }
+}
