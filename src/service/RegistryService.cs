@@ -294,7 +294,7 @@ namespace DoNotSpy78.service
 
                 if (regVal != null)
                 {
-                    if (regVal.ToString() != 99.ToString(CultureInfo.InvariantCulture) && regValEnabled == "existing")
+                    if (regVal.ToString() != 99.ToString(CultureInfo.InvariantCulture) && regValEnabled == "exists")
                     {
                         statusIgnored = true;
                     }

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using DoNotSpy78.global;
-using DoNotSpy78.global.Sys;
+using static DoNotSpy78.global.Sys;
 using DoNotSpy78.model;
 using DoNotSpy78.repository;
 
@@ -279,6 +280,8 @@ namespace DoNotSpy78.service
         {
             try
             {
+                registryTweak.SupportedOnThisMachine = false;
+
                 if (GlobalSettings.DevFakeBuildNumber)
                 {
                     SysInfo.Info.Build = GlobalSettings.DevFakeBuild;
@@ -440,7 +443,7 @@ namespace DoNotSpy78.service
 
                     if (!silent && Form1.Licman.LicenseIsPro)
                     {
-                        _xmlSettingsService.SaveCurrentSettings(Application.StartupPath + "\\DoNotSpy78-Settings.xml", aI);
+                        _xmlSettingsService.SaveCurrentSettings(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml"), aI);
                     }
 
                     if (!silent)

@@ -29,7 +29,7 @@ namespace DoNotSpy78.service
                             case DialogResult.Cancel: break;
                             case DialogResult.Yes:
                                 if (SysRestore.EnableSystemRestore() == 0)
-                                    RestorePoint(false);
+                                    registryItemsChanged = RestorePoint(false);
                                 break;
                             case DialogResult.No:
                                 registryItemsChanged = true;

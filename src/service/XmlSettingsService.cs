@@ -26,9 +26,9 @@ namespace DoNotSpy78.service
             try
             {
                 var newsetings = 0;
-                if (File.Exists(Application.StartupPath + "\\DoNotSpy78-Settings.xml"))
+                if (File.Exists(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml")))
                 {
-                    using (var reader = XmlReader.Create(Application.StartupPath + "\\DoNotSpy78-Settings.xml"))
+                    using (var reader = XmlReader.Create(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml")))
                     {
                         while (reader.Read())
                         {
@@ -46,7 +46,6 @@ namespace DoNotSpy78.service
                                             var nInt = int.Parse(id ?? throw new InvalidOperationException());
                                             if (GlobalSettings.UseListViewInsteadOfTreeView)
                                             {
-                                                if (nInt <= listView.Items.Count)
                                                 {
                                                     var foundIndex = -1;
                                                     for (var snr = 0;
@@ -90,7 +89,6 @@ namespace DoNotSpy78.service
                                             }
                                             else
                                             {
-                                                if (nInt <= treeView.Nodes.Count)
                                                 {
                                                     var foundIndex = -1;
                                                     for (var snr = 0;
@@ -153,8 +151,8 @@ namespace DoNotSpy78.service
             {
                 LogService.LogError(xex);
                 // delete Settings xml file if there is garbage xml in it
-                if (File.Exists(Application.StartupPath + "\\DoNotSpy78-Settings.xml"))
-                    File.Delete(Application.StartupPath + "\\DoNotSpy78-Settings.xml");
+                if (File.Exists(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml")))
+                    File.Delete(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml"));
             }
             catch (Exception ex)
             {
@@ -202,7 +200,7 @@ namespace DoNotSpy78.service
                                                 logFile.WriteLine("--- Setting (" + id + ") ---");
                                                 if (GlobalSettings.UseListViewInsteadOfTreeView)
                                                 {
-                                                    var foundIndex = 0;
+                                                    var foundIndex = -1;
                                                     for (var snr = 0; snr < listView.Items.Count; snr++)
                                                     {
                                                         if (int.Parse(listView.Items[snr].Name).CompareTo(nInt) == 0)
@@ -212,6 +210,7 @@ namespace DoNotSpy78.service
                                                         }
                                                     }
 
+                                                    if (foundIndex == -1) continue;
                                                     var nodeChecked = listView.Items[foundIndex].Checked;
                                                     logFile.WriteLine(nodeChecked
                                                         ? LocalizationService.GetTranslation("Log_Status_WasEnabled")
@@ -223,7 +222,7 @@ namespace DoNotSpy78.service
                                                 }
                                                 else
                                                 {
-                                                    var foundIndex = 0;
+                                                    var foundIndex = -1;
                                                     for (var snr = 0; snr < treeView.Nodes.Count; snr++)
                                                     {
                                                         if (int.Parse(treeView.Nodes[snr].Name).CompareTo(nInt) == 0)
@@ -233,6 +232,7 @@ namespace DoNotSpy78.service
                                                         }
                                                     }
 
+                                                    if (foundIndex == -1) continue;
                                                     var nodeChecked = treeView.Nodes[foundIndex].Checked;
                                                     logFile.WriteLine(nodeChecked
                                                         ? LocalizationService.GetTranslation("Log_Status_WasEnabled")

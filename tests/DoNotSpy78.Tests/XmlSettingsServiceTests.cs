@@ -1,0 +1,110 @@
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using DoNotSpy78.global;
+using DoNotSpy78.service;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DoNotSpy78.Tests
+{
+    public class XmlSettingsServiceTests
+    {
+        private static readonly string SettingsBesideProgram = Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml");
+
+        private static string WriteSettings(string path, params string[] settings)
+        {
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<DoNotSpy78-Settings Version=\"7.8.0.0\">\n"
+                + string.Join("\n", settings) + "\n</DoNotSpy78-Settings>\n");
+            return path;
+        }
+
+        private static TreeView LoadSettings(bool doLog, params string[] settings)
+        {
+            TestHelpers.ClearTweakValues();
+            var service = TestHelpers.CreateService();
+            var treeView = TestHelpers.ListTweaks(service);
+            var listView = new ListView();
+            var path = WriteSettings(Path.GetTempFileName(), settings);
+            new XmlSettingsService(service).LoadAndApplySettingsFromXml(doLog, false, path, ref listView, ref treeView, new AssemblyInfo());
+            File.Delete(path);
+            return treeView;
+        }
+
+        private static TreeView ShowChangedSettings(params string[] settings)
+        {
+            TestHelpers.ClearTweakValues();
+            var service = TestHelpers.CreateService();
+            var treeView = TestHelpers.ListTweaks(service);
+            var listView = new ListView();
+            var showingSettingComparision = false;
+            WriteSettings(SettingsBesideProgram, settings);
+            try
+            {
+                using (new MessageBoxAnswerer(DialogResult.OK))
+                {
+                    new XmlSettingsService(service).UseXmlToShowChangedSettings(false, ref listView, ref treeView, ref showingSettingComparision);
+                }
+            }
+            finally
+            {
+                File.Delete(SettingsBesideProgram);
+            }
+
+            Assert.True(showingSettingComparision);
+            return treeView;
+        }
+
+        [Fact]
+        public void LoadingSettingsChecksTheBoxesAndWritesNothing()
+        {
+            var treeView = LoadSettings(false, "<Setting ID=\"1\" Enabled=\"1\" />", "<Setting ID=\"9\" Enabled=\"1\" />", "<Setting ID=\"5\" Enabled=\"1\" />");
+
+            Assert.True(treeView.Nodes["1"].Checked);
+            Assert.True(treeView.Nodes["5"].Checked);
+            Assert.False(treeView.Nodes["2"].Checked);
+            Assert.Null(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\DataCollection", "AllowTelemetry", null));
+        }
+
+        [Fact]
+        public void ALoggedLoadSkipsASettingThatIsNotListed()
+        {
+            var treeView = LoadSettings(true, "<Setting ID=\"1\" Enabled=\"1\" />", "<Setting ID=\"9\" Enabled=\"0\" />");
+            File.Delete("log.txt");
+
+            Assert.True(treeView.Nodes["1"].Checked);
+        }
+
+        [Fact]
+        public void ASettingChangedSinceTheSaveIsMarked()
+        {
+            var treeView = ShowChangedSettings("<Setting ID=\"1\" Enabled=\"1\" />", "<Setting ID=\"2\" Enabled=\"0\" />");
+
+            Assert.Equal(Color.Gray, treeView.Nodes["1"].ForeColor);
+            Assert.NotEqual(Color.Gray, treeView.Nodes["2"].ForeColor);
+        }
+
+        [Fact]
+        public void AChangedSettingWithAnIdAboveTheListedCountIsMarked()
+        {
+            var treeView = ShowChangedSettings("<Setting ID=\"8\" Enabled=\"1\" />");
+
+            Assert.Equal(7, treeView.Nodes.Count);
+            Assert.Equal(Color.Gray, treeView.Nodes["8"].ForeColor);
+        }
+
+        [Fact]
+        public void AGarbageSettingsFileIsDeleted()
+        {
+            var service = TestHelpers.CreateService();
+            var treeView = TestHelpers.ListTweaks(service);
+            var listView = new ListView();
+            var showingSettingComparision = false;
+            File.WriteAllText(SettingsBesideProgram, "<DoNotSpy78-Settings><Setting ID=");
+
+            new XmlSettingsService(service).UseXmlToShowChangedSettings(false, ref listView, ref treeView, ref showingSettingComparision);
+
+            Assert.False(File.Exists(SettingsBesideProgram));
+        }
+    }
+}
