@@ -117,7 +117,14 @@ namespace DoNotSpy78
             {
                 if (openFileDialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    _xmlSettingsService.LoadAndApplySettingsFromXml(false, false, openFileDialog.FileName, ref _listView, ref _treeView, _assemblyInfo);
+                    try
+                    {
+                        _xmlSettingsService.LoadAndApplySettingsFromXml(false, false, openFileDialog.FileName, ref _listView, ref _treeView, _assemblyInfo);
+                    }
+                    catch (Exception)
+                    {
+                        // the service has already logged the error and shown its message
+                    }
                 }
             }
         }

@@ -217,7 +217,7 @@ namespace DoNotSpy78.service
                                                         : LocalizationService.GetTranslation("Log_Status_WasDisabled"));
                                                     logFile.WriteLine(enabled == "1"
                                                         ? LocalizationService.GetTranslation("Log_Status_IsEnabled")
-                                                        : LocalizationService.GetTranslation("Log_Status_WasDisabled"));
+                                                        : LocalizationService.GetTranslation("Log_Status_IsDisabled"));
                                                     listView.Items[foundIndex].Checked = enabled == "1";
                                                 }
                                                 else
@@ -239,7 +239,7 @@ namespace DoNotSpy78.service
                                                         : LocalizationService.GetTranslation("Log_Status_WasDisabled"));
                                                     logFile.WriteLine(enabled == "1"
                                                         ? LocalizationService.GetTranslation("Log_Status_IsEnabled")
-                                                        : LocalizationService.GetTranslation("Log_Status_WasDisabled"));
+                                                        : LocalizationService.GetTranslation("Log_Status_IsDisabled"));
                                                     treeView.Nodes[foundIndex].Checked = enabled == "1";
                                                 }
                                             }

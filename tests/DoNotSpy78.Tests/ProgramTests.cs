@@ -53,7 +53,7 @@ namespace DoNotSpy78.Tests
                 Assert.Equal(0, RunSilently(folder, "<Setting ID=\"2\" Enabled=\"0\" />", true));
                 Assert.Equal("1", ReadValue(currentUser, @"Software\Microsoft\Windows\CurrentVersion\AdvertisingInfo", "Enabled"));
                 var log = File.ReadAllText(Path.Combine(folder, "log.txt"));
-                Assert.Contains("--- Setting (2) ---" + Environment.NewLine + "Was: enabled", log);
+                Assert.Contains("--- Setting (2) ---" + Environment.NewLine + "Was: enabled" + Environment.NewLine + "Is: disabled", log);
                 Assert.Contains("************ DONE **********", log);
             }
             finally

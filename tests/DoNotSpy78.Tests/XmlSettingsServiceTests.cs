@@ -1,6 +1,8 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using DoNotSpy78.global;
 using DoNotSpy78.service;
 using Microsoft.Win32;
@@ -91,6 +93,39 @@ namespace DoNotSpy78.Tests
 
             Assert.Equal(7, treeView.Nodes.Count);
             Assert.Equal(Color.Gray, treeView.Nodes["8"].ForeColor);
+        }
+
+        [Fact]
+        public void SavedSettingsHoldEveryTweakAsTheRegistrySaysAndShowNoChange()
+        {
+            TestHelpers.ClearTweakValues();
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\AdvertisingInfo", "Enabled", 0, RegistryValueKind.DWord);
+            var service = TestHelpers.CreateService();
+            var treeView = TestHelpers.ListTweaks(service);
+            var listView = new ListView();
+            var showingSettingComparision = false;
+            try
+            {
+                new XmlSettingsService(service).SaveCurrentSettings(SettingsBesideProgram, new AssemblyInfo());
+                var settings = XDocument.Load(SettingsBesideProgram).Root.Elements("Setting").ToList();
+
+                // the hidden tweaks 3 and 9 too
+                Assert.Equal(Enumerable.Range(1, 9).Select(i => i.ToString()), settings.Select(s => (string)s.Attribute("ID")));
+                Assert.Equal(new[] { "2" }, settings.Where(s => (string)s.Attribute("Enabled") == "1").Select(s => (string)s.Attribute("ID")));
+                Assert.Equal("Disable telemetry", (string)settings[0].Attribute("English"));
+                Assert.Equal("Telemetrie deaktivieren", (string)settings[0].Attribute("German"));
+
+                using (new MessageBoxAnswerer(DialogResult.OK))
+                {
+                    new XmlSettingsService(service).UseXmlToShowChangedSettings(false, ref listView, ref treeView, ref showingSettingComparision);
+                }
+            }
+            finally
+            {
+                File.Delete(SettingsBesideProgram);
+            }
+
+            Assert.False(showingSettingComparision);
         }
 
         [Fact]
