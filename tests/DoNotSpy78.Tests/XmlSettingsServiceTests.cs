@@ -101,12 +101,13 @@ namespace DoNotSpy78.Tests
             TestHelpers.ClearTweakValues();
             Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\AdvertisingInfo", "Enabled", 0, RegistryValueKind.DWord);
             var service = TestHelpers.CreateService();
+            var xmlSettingsService = new XmlSettingsService(service);
             var treeView = TestHelpers.ListTweaks(service);
             var listView = new ListView();
             var showingSettingComparision = false;
             try
             {
-                new XmlSettingsService(service).SaveCurrentSettings(SettingsBesideProgram, new AssemblyInfo());
+                xmlSettingsService.SaveCurrentSettings(SettingsBesideProgram, new AssemblyInfo());
                 var settings = XDocument.Load(SettingsBesideProgram).Root.Elements("Setting").ToList();
 
                 // the hidden tweaks 3 and 9 too
@@ -117,7 +118,7 @@ namespace DoNotSpy78.Tests
 
                 using (new MessageBoxAnswerer(DialogResult.OK))
                 {
-                    new XmlSettingsService(service).UseXmlToShowChangedSettings(false, ref listView, ref treeView, ref showingSettingComparision);
+                    xmlSettingsService.UseXmlToShowChangedSettings(false, ref listView, ref treeView, ref showingSettingComparision);
                 }
             }
             finally
