@@ -118,8 +118,7 @@ namespace DoNotSpy78
 				  			{
 				  				if (tweak[7 + (5 * i)] == "1")
 				  				{
-				  					byte[] lol = new byte[1];
-					  				lol[0] = Convert.ToByte(regdata, CultureInfo.InvariantCulture);
+				  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 					  				byte[] myBytes = lol;
 					  				Microsoft.Win32.Registry.SetValue(tweak[3 + (5 * i)], tweak[4 + (5 * i)], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 				  				}
@@ -133,7 +132,7 @@ namespace DoNotSpy78
 				  				}
 				  				else if (tweak[7 + (5 * i)] == "4")
 				  				{
-									Microsoft.Win32.Registry.SetValue(tweak[3 + (5 * i)], tweak[4 + (5 * i)], regdata, Microsoft.Win32.RegistryValueKind.MultiString);			
+									Microsoft.Win32.Registry.SetValue(tweak[3 + (5 * i)], tweak[4 + (5 * i)], new[] { regdata }, Microsoft.Win32.RegistryValueKind.MultiString);			
 				  				}
 				  				else if (tweak[7 + (5 * i)] == "5")
 				  				{
@@ -150,8 +149,7 @@ namespace DoNotSpy78
 									{
 				  				 		if (tweak[7 + (5 * i)] == "1")
 						  				{
-						  					byte[] lol = new byte[1];
-							  				lol[0] = Convert.ToByte(regdata, CultureInfo.InvariantCulture);
+						  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 							  				byte[] myBytes = lol;
 											Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[4 + (5 * i)], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 						  				}
@@ -165,7 +163,7 @@ namespace DoNotSpy78
 						  				}
 						  				else if (tweak[7 + (5 * i)] == "4")
 						  				{
-											Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[4 + (5 * i)], regdata, Microsoft.Win32.RegistryValueKind.MultiString);			
+											Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[4 + (5 * i)], new[] { regdata }, Microsoft.Win32.RegistryValueKind.MultiString);			
 						  				}
 						  				else if (tweak[7 + (5 * i)] == "5")
 						  				{
@@ -205,8 +203,7 @@ namespace DoNotSpy78
 			  			{
 			  				if (tweak[7] == "1")
 			  				{
-			  					byte[] lol = new byte[1];
-				  				lol[0] = Convert.ToByte(regdata, CultureInfo.InvariantCulture);
+			  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 				  				byte[] myBytes = lol;
 								Microsoft.Win32.Registry.SetValue(tweak[2], tweak[3], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 			  				}
@@ -220,7 +217,7 @@ namespace DoNotSpy78
 			  				}
 			  				else if (tweak[7] == "4")
 			  				{
-								Microsoft.Win32.Registry.SetValue(tweak[2], tweak[3], regdata, Microsoft.Win32.RegistryValueKind.MultiString);			
+								Microsoft.Win32.Registry.SetValue(tweak[2], tweak[3], new[] { regdata }, Microsoft.Win32.RegistryValueKind.MultiString);			
 			  				}
 			  				else if (tweak[7] == "5")
 			  				{
@@ -237,8 +234,7 @@ namespace DoNotSpy78
 								{			
 				  					if (tweak[7] == "1")
 					  				{
-					  					byte[] lol = new byte[1];
-						  				lol[0] = Convert.ToByte(regdata, CultureInfo.InvariantCulture);
+					  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 						  				byte[] myBytes = lol;
 										Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[3], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 					  				}
@@ -252,7 +248,7 @@ namespace DoNotSpy78
 					  				}
 					  				else if (tweak[7] == "4")
 					  				{
-										Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[3], regdata, Microsoft.Win32.RegistryValueKind.MultiString);			
+										Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[3], new[] { regdata }, Microsoft.Win32.RegistryValueKind.MultiString);			
 					  				}
 					  				else if (tweak[7] == "5")
 					  				{

@@ -84,7 +84,7 @@ namespace DoNotSpy78.service
 
                 if (regKeyRootBranch.OpenSubKey(regPath, true) != null)
                 {
-                    regKeyRootBranch.DeleteSubKeyTree(pathArray[pathArray.Length - 1], false);
+                    regKeyRootBranch.OpenSubKey(string.Join("\\", pathArray.Take(pathArray.Length - 1)), true).DeleteSubKeyTree(pathArray[pathArray.Length - 1], false);
                 }
                 
                 regKeyRootBranch.Close();
@@ -180,7 +180,7 @@ namespace DoNotSpy78.service
                                 switch (registrySetting.ValueType)
                                 {
                                     case RegistryValueType.Binary:
-                                        byte[] inputArray = { Convert.ToByte(settingValue, CultureInfo.InvariantCulture) };
+                                        var inputArray = settingValue.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray(); // one byte a digit, as SettingIsEnabled reads it
                                         Registry.SetValue(registrySetting.RegistryKey, registrySetting.RegistryValue, inputArray, RegistryValueKind.Binary);
 
                                         break;
@@ -196,7 +196,7 @@ namespace DoNotSpy78.service
                                         break;
 
                                     case RegistryValueType.MultiString:
-                                        Registry.SetValue(registrySetting.RegistryKey, registrySetting.RegistryValue, settingValue, RegistryValueKind.MultiString);
+                                        Registry.SetValue(registrySetting.RegistryKey, registrySetting.RegistryValue, new[] { settingValue }, RegistryValueKind.MultiString);
 
                                         break;
 
@@ -220,7 +220,7 @@ namespace DoNotSpy78.service
                                         switch (registrySetting.ValueType)
                                         {
                                             case RegistryValueType.Binary:
-                                                byte[] inputArray = { Convert.ToByte(settingValue, CultureInfo.InvariantCulture) };
+                                                var inputArray = settingValue.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray(); // one byte a digit, as SettingIsEnabled reads it
                                                 Registry.SetValue(regKeyHKCUModded, registrySetting.RegistryValue, inputArray, RegistryValueKind.Binary);
 
                                                 break;
@@ -236,7 +236,7 @@ namespace DoNotSpy78.service
                                                 break;
 
                                             case RegistryValueType.MultiString:
-                                                Registry.SetValue(regKeyHKCUModded, registrySetting.RegistryValue, settingValue, RegistryValueKind.MultiString);
+                                                Registry.SetValue(regKeyHKCUModded, registrySetting.RegistryValue, new[] { settingValue }, RegistryValueKind.MultiString);
 
                                                 break;
 
@@ -282,11 +282,13 @@ namespace DoNotSpy78.service
 
                 // get value
                 var regVal = Registry.GetValue(regKey, regValue, 99);
+                if (regVal is string[] regValLines) // a multi-string value holds the tweak's data as its one line
+                    regVal = string.Join(Environment.NewLine, regValLines);
 
                 //test if the value was removed
                 if (regVal == null || regVal.ToString() == 99.ToString(CultureInfo.InvariantCulture))
                 {
-                    if (regValEnabled == "removed")
+                    if (regValEnabled == "removed" || regValEnabled == "removedKey")
                     {
                         statusRemoved = true;
                     }
@@ -345,7 +347,7 @@ namespace DoNotSpy78.service
                 // all these statuses count as enabled (removed, ignored, binary match)
                 else if (statusRemoved || statusIgnored || statusExistsBinaryRetArray)
                     result = true;
-                else if (regVal != null && regVal.ToString() != regValDisabled)
+                else if (regVal != null && (regVal is byte[] regValBytes ? string.Concat(regValBytes) : regVal.ToString()) != regValDisabled)
                     result = null;
 
                 return result;
