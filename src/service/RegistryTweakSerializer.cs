@@ -70,9 +70,9 @@ namespace DoNotSpy78.service
                 for (var i = 0; i < settings; i++)
                 {
                     var rKey = GetStringFromTweakTextLine(splitTweak, 2, 3 + 5 * i);
-                    var valueExistenceQualifier = GetStringFromTweakTextLine(splitTweak, 3, 4 + 5 * i);
-                    var valueDataEnabled = GetStringFromTweakTextLine(splitTweak, 4, 5 + 5 * i);
-                    var valueDataDisabled = GetStringFromTweakTextLine(splitTweak, 5, 6 + 5 * i);
+                    var valueName = GetStringFromTweakTextLine(splitTweak, 3, 4 + 5 * i);
+                    var valueDataDisabled = GetStringFromTweakTextLine(splitTweak, 4, 5 + 5 * i);
+                    var valueDataEnabled = GetStringFromTweakTextLine(splitTweak, 5, 6 + 5 * i);
 
                     var rValueType = -1;
                     var rValueTypeString = GetStringFromTweakTextLine(splitTweak, 7, 7 + 5 * i);
@@ -81,14 +81,14 @@ namespace DoNotSpy78.service
                     if (Enum.IsDefined(typeof(RegistryValueType), rValueType))
                         regValType = (RegistryValueType) rValueType;
 
-                    var registrySetting = new RegistrySetting(rKey, valueExistenceQualifier, valueDataDisabled,
-                        valueDataEnabled, regValType);
+                    var registrySetting = new RegistrySetting(rKey, valueName, valueDataEnabled,
+                        valueDataDisabled, regValType);
                     rSettings.Add(registrySetting);
                 }
 
-                var revInt = GetIntFromTweakTextLine(splitTweak, 11, 12 + (settings - 1) * 5);
+                var recommendationInt = GetIntFromTweakTextLine(splitTweak, 11, 12 + (settings - 1) * 5);
                 var recommendation = Recommendation.None;
-                if (Enum.IsDefined(typeof(Recommendation), revInt)) recommendation = (Recommendation) revInt;
+                if (Enum.IsDefined(typeof(Recommendation), recommendationInt)) recommendation = (Recommendation) recommendationInt;
 
                 var catInt = GetIntFromTweakTextLine(splitTweak, 1, 2);
                 var category = Category.None;
@@ -215,34 +215,32 @@ namespace DoNotSpy78.service
                     var windowsBuildString = tweakBuild.Split("<>".ToCharArray());
                     if (windowsBuildString.Length == 3)
                     {
-                        int.TryParse(windowsBuildString[0], out var temp1);
-                        int.TryParse(windowsBuildString[2], out var temp2);
-                        supportedBuildAfter = temp1;
-                        supportedBuildBefore = temp2;
+                        int.TryParse(windowsBuildString[0], out supportedBuildAfter);
+                        int.TryParse(windowsBuildString[2], out supportedBuildBefore);
                     }
                 }
                 else if (tweakBuild.Contains("<"))
                 {
-                    int.TryParse(tweakBuild.Replace("<", ""), out var temp1);
+                    int.TryParse(tweakBuild.Replace("<", ""), out var build);
                     supportedBuildAfter = -1;
-                    supportedBuildBefore = temp1;
+                    supportedBuildBefore = build;
                 }
                 else if (tweakBuild.Contains("="))
                 {
-                    int.TryParse(tweakBuild.Replace("=", ""), out var temp1);
-                    supportedBuildAfter = temp1 - 1;
-                    supportedBuildBefore = temp1 + 1;
+                    int.TryParse(tweakBuild.Replace("=", ""), out var build);
+                    supportedBuildAfter = build - 1;
+                    supportedBuildBefore = build + 1;
                 }
                 else if (tweakBuild.Contains(">"))
                 {
-                    int.TryParse(tweakBuild.Replace(">", ""), out var temp1);
-                    supportedBuildAfter = temp1;
+                    int.TryParse(tweakBuild.Replace(">", ""), out var build);
+                    supportedBuildAfter = build;
                     supportedBuildBefore = -1;
                 }
                 else
                 {
-                    int.TryParse(tweakBuild, out var temp1);
-                    supportedBuildAfter = temp1 - 1;
+                    int.TryParse(tweakBuild, out var build);
+                    supportedBuildAfter = build - 1;
                     supportedBuildBefore = -1;
                 }
             }
