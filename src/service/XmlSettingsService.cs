@@ -25,7 +25,7 @@ namespace DoNotSpy78.service
         {
             try
             {
-                var newsetings = 0;
+                var changedSettings = 0;
                 if (File.Exists(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml")))
                 {
                     using (var reader = XmlReader.Create(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml")))
@@ -43,19 +43,19 @@ namespace DoNotSpy78.service
                                         var enabled = reader["Enabled"];
                                         if (id != null || enabled != null)
                                         {
-                                            var nInt = int.Parse(id ?? throw new InvalidOperationException());
+                                            var settingId = int.Parse(id ?? throw new InvalidOperationException());
                                             if (GlobalSettings.UseListViewInsteadOfTreeView)
                                             {
                                                 {
                                                     var foundIndex = -1;
-                                                    for (var snr = 0;
-                                                        snr < listView.Items.Count;
-                                                        snr++)
+                                                    for (var index = 0;
+                                                        index < listView.Items.Count;
+                                                        index++)
                                                     {
-                                                        if (int.Parse(listView.Items[snr].Name).CompareTo(nInt) ==
+                                                        if (int.Parse(listView.Items[index].Name).CompareTo(settingId) ==
                                                             0)
                                                         {
-                                                            foundIndex = snr;
+                                                            foundIndex = index;
                                                             break;
                                                         }
                                                     }
@@ -67,7 +67,7 @@ namespace DoNotSpy78.service
                                                         if (!nodeChecked && enabled == "1")
                                                         {
                                                             // not enabled but should
-                                                            newsetings += 1;
+                                                            changedSettings += 1;
                                                             listView.Items[foundIndex].ForeColor = Color.Gray;
                                                             listView.Items[foundIndex].Font =
                                                                 new Font(listView.Font, FontStyle.Bold);
@@ -77,7 +77,7 @@ namespace DoNotSpy78.service
                                                         else if (nodeChecked && enabled == "0")
                                                         {
                                                             // enabled but should not
-                                                            newsetings += 1;
+                                                            changedSettings += 1;
                                                             listView.Items[foundIndex].ForeColor = Color.Gray;
                                                             listView.Items[foundIndex].Font =
                                                                 new Font(listView.Font, FontStyle.Bold);
@@ -91,13 +91,13 @@ namespace DoNotSpy78.service
                                             {
                                                 {
                                                     var foundIndex = -1;
-                                                    for (var snr = 0;
-                                                        snr < treeView.Nodes.Count;
-                                                        snr++)
+                                                    for (var index = 0;
+                                                        index < treeView.Nodes.Count;
+                                                        index++)
                                                     {
-                                                        if (int.Parse(treeView.Nodes[snr].Name).CompareTo(nInt) == 0)
+                                                        if (int.Parse(treeView.Nodes[index].Name).CompareTo(settingId) == 0)
                                                         {
-                                                            foundIndex = snr;
+                                                            foundIndex = index;
                                                             break;
                                                         }
                                                     }
@@ -109,7 +109,7 @@ namespace DoNotSpy78.service
                                                         if (!nodeChecked && enabled == "1")
                                                         {
                                                             // not enabled but should
-                                                            newsetings += 1;
+                                                            changedSettings += 1;
                                                             treeView.Nodes[foundIndex].ForeColor = Color.Gray;
                                                             treeView.Nodes[foundIndex].NodeFont =
                                                                 new Font(treeView.Font, FontStyle.Bold);
@@ -119,7 +119,7 @@ namespace DoNotSpy78.service
                                                         else if (nodeChecked && enabled == "0")
                                                         {
                                                             // enabled but should not
-                                                            newsetings += 1;
+                                                            changedSettings += 1;
                                                             treeView.Nodes[foundIndex].ForeColor = Color.Gray;
                                                             treeView.Nodes[foundIndex].NodeFont =
                                                                 new Font(treeView.Font, FontStyle.Bold);
@@ -137,10 +137,10 @@ namespace DoNotSpy78.service
                         }
                     }
 
-                    if (newsetings > 0 &&
+                    if (changedSettings > 0 &&
                         !silent) // don't show this Xml comparison when silent mode is selected
                     {
-                        MessageBox.Show(LocalizationService.GetTranslation("Msg_Text_SettingsChanged") + newsetings,
+                        MessageBox.Show(LocalizationService.GetTranslation("Msg_Text_SettingsChanged") + changedSettings,
                             LocalizationService.GetTranslation("Msg_Title_SettingsChanged"), MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
                         showingSettingComparision = true;
@@ -161,7 +161,7 @@ namespace DoNotSpy78.service
         }
 
         public void LoadAndApplySettingsFromXml(bool parameterSilentXmlApplyDoLog, bool saveSettings, string xmlPath,
-            ref ListView listView, ref TreeView treeView, AssemblyInfo aI)
+            ref ListView listView, ref TreeView treeView, AssemblyInfo assemblyInfo)
         {
             try
             {
@@ -195,17 +195,17 @@ namespace DoNotSpy78.service
                                             }
                                             else
                                             {
-                                                var nInt = int.Parse(id ?? throw new InvalidOperationException());
+                                                var settingId = int.Parse(id ?? throw new InvalidOperationException());
                                                 logFile.WriteLine("");
                                                 logFile.WriteLine("--- Setting (" + id + ") ---");
                                                 if (GlobalSettings.UseListViewInsteadOfTreeView)
                                                 {
                                                     var foundIndex = -1;
-                                                    for (var snr = 0; snr < listView.Items.Count; snr++)
+                                                    for (var index = 0; index < listView.Items.Count; index++)
                                                     {
-                                                        if (int.Parse(listView.Items[snr].Name).CompareTo(nInt) == 0)
+                                                        if (int.Parse(listView.Items[index].Name).CompareTo(settingId) == 0)
                                                         {
-                                                            foundIndex = snr;
+                                                            foundIndex = index;
                                                             break;
                                                         }
                                                     }
@@ -223,11 +223,11 @@ namespace DoNotSpy78.service
                                                 else
                                                 {
                                                     var foundIndex = -1;
-                                                    for (var snr = 0; snr < treeView.Nodes.Count; snr++)
+                                                    for (var index = 0; index < treeView.Nodes.Count; index++)
                                                     {
-                                                        if (int.Parse(treeView.Nodes[snr].Name).CompareTo(nInt) == 0)
+                                                        if (int.Parse(treeView.Nodes[index].Name).CompareTo(settingId) == 0)
                                                         {
-                                                            foundIndex = snr;
+                                                            foundIndex = index;
                                                             break;
                                                         }
                                                     }
@@ -255,7 +255,7 @@ namespace DoNotSpy78.service
 
                             if (saveSettings)
                                 _registryTweakService.ApplySettings(true, ref treeView,
-                                    ref listView, aI);
+                                    ref listView, assemblyInfo);
                         }
                     }
                 }
@@ -282,43 +282,39 @@ namespace DoNotSpy78.service
                                         var enabled = reader["Enabled"];
                                         if (id != null || enabled != null)
                                         {
-                                            var nInt = int.Parse(id ?? throw new InvalidOperationException());
+                                            var settingId = int.Parse(id ?? throw new InvalidOperationException());
                                             if (GlobalSettings.UseListViewInsteadOfTreeView)
                                             {
                                                 var foundIndex = -1;
-                                                for (var snr = 0; snr < listView.Items.Count; snr++)
+                                                for (var index = 0; index < listView.Items.Count; index++)
                                                 {
-                                                    if (int.Parse(listView.Items[snr].Name).CompareTo(nInt) == 0)
+                                                    if (int.Parse(listView.Items[index].Name).CompareTo(settingId) == 0)
                                                     {
-                                                        foundIndex = snr;
+                                                        foundIndex = index;
                                                         break;
                                                     }
                                                 }
 
                                                 if (foundIndex != -1)
                                                 {
-                                                    var nodeChecked = listView.Items[foundIndex].Checked;
-                                                    var checkedValue = enabled == "1";
-                                                    listView.Items[foundIndex].Checked = checkedValue;
+                                                    listView.Items[foundIndex].Checked = enabled == "1";
                                                 }
                                             }
                                             else
                                             {
                                                 var foundIndex = -1;
-                                                for (var snr = 0; snr < treeView.Nodes.Count; snr++)
+                                                for (var index = 0; index < treeView.Nodes.Count; index++)
                                                 {
-                                                    if (int.Parse(treeView.Nodes[snr].Name).CompareTo(nInt) == 0)
+                                                    if (int.Parse(treeView.Nodes[index].Name).CompareTo(settingId) == 0)
                                                     {
-                                                        foundIndex = snr;
+                                                        foundIndex = index;
                                                         break;
                                                     }
                                                 }
 
                                                 if (foundIndex != -1)
                                                 {
-                                                    var nodeChecked = treeView.Nodes[foundIndex].Checked;
-                                                    var checkedValue = enabled == "1";
-                                                    treeView.Nodes[foundIndex].Checked = checkedValue;
+                                                    treeView.Nodes[foundIndex].Checked = enabled == "1";
                                                 }
                                             }
                                         }
@@ -329,7 +325,7 @@ namespace DoNotSpy78.service
                         }
                         if (saveSettings)
                             _registryTweakService.ApplySettings(true, ref treeView,
-                                ref listView, aI);
+                                ref listView, assemblyInfo);
                     }
                 }
             }
@@ -341,7 +337,7 @@ namespace DoNotSpy78.service
             }
         }
 
-        public void SaveCurrentSettings(string path, AssemblyInfo aI)
+        public void SaveCurrentSettings(string path, AssemblyInfo assemblyInfo)
         {
             try
             {
@@ -354,15 +350,15 @@ namespace DoNotSpy78.service
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("DoNotSpy78-Settings");
-                    writer.WriteAttributeString("Version", aI.AssemblyVersion);
+                    writer.WriteAttributeString("Version", assemblyInfo.AssemblyVersion);
 
                     if (GlobalSettings.UseListViewInsteadOfTreeView)
                     {
-                        foreach (var rdItem in _registryTweakService.RegistryTweaks)
+                        foreach (var registryTweak in _registryTweakService.RegistryTweaks)
                         {
                             try
                             {
-                                var id = rdItem.Id;
+                                var id = registryTweak.Id;
                                 writer.WriteStartElement("Setting");
                                 writer.WriteAttributeString("German",
                                     LocalizationService.GetTranslation("Tweak_Title_" + id,
@@ -374,7 +370,7 @@ namespace DoNotSpy78.service
                                 writer.WriteAttributeString("ID",
                                     id.ToString(CultureInfo.InvariantCulture));
                                 writer.WriteAttributeString("Enabled",
-                                    rdItem.TweakEnabled ? "1" : "0");
+                                    registryTweak.TweakEnabled ? "1" : "0");
                                 writer.WriteEndElement();
                             }
                             catch (Exception ex)
@@ -386,11 +382,11 @@ namespace DoNotSpy78.service
                     }
                     else
                     {
-                        foreach (var rdItem in _registryTweakService.RegistryTweaks)
+                        foreach (var registryTweak in _registryTweakService.RegistryTweaks)
                         {
                             try
                             {
-                                var id = rdItem.Id;
+                                var id = registryTweak.Id;
                                 writer.WriteStartElement("Setting");
                                 writer.WriteAttributeString("German",
                                     LocalizationService.GetTranslation("Tweak_Title_" + id,
@@ -402,7 +398,7 @@ namespace DoNotSpy78.service
                                 writer.WriteAttributeString("ID",
                                     id.ToString(CultureInfo.InvariantCulture));
                                 writer.WriteAttributeString("Enabled",
-                                    rdItem.TweakEnabled ? "1" : "0");
+                                    registryTweak.TweakEnabled ? "1" : "0");
                                 writer.WriteEndElement();
                             }
                             catch (Exception ex)
