@@ -57,13 +57,12 @@ namespace DoNotSpy78
 		    	{
 					if (registryValueExists(key, value))
 					{
-				        Microsoft.Win32.RegistryKey tmpRegkey = null;
-				        string tmpRegPath = null;
+				        Microsoft.Win32.RegistryKey regKeyRootBranch = null;
+				        string regPath = null;
 
-				        getRegPathWithoutKeyRootBranch(ref tmpRegkey, ref tmpRegPath, key);
-				        Microsoft.Win32.RegistryKey key2 = tmpRegkey.OpenSubKey(tmpRegPath, true);
-						key2.DeleteValue(value, false);			        
-				        tmpRegkey.Close();
+				        getRegPathWithoutKeyRootBranch(ref regKeyRootBranch, ref regPath, key);
+						regKeyRootBranch.OpenSubKey(regPath, true).DeleteValue(value, false);			        
+				        regKeyRootBranch.Close();
 				       
 					}
 				}
@@ -118,8 +117,7 @@ namespace DoNotSpy78
 				  			{
 				  				if (tweak[7 + (5 * i)] == "1")
 				  				{
-				  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
-					  				byte[] myBytes = lol;
+				  					byte[] myBytes = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 					  				Microsoft.Win32.Registry.SetValue(tweak[3 + (5 * i)], tweak[4 + (5 * i)], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 				  				}
 				  				else if (tweak[7 + (5 * i)] == "2")
@@ -149,8 +147,7 @@ namespace DoNotSpy78
 									{
 				  				 		if (tweak[7 + (5 * i)] == "1")
 						  				{
-						  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
-							  				byte[] myBytes = lol;
+						  					byte[] myBytes = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 											Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[4 + (5 * i)], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 						  				}
 						  				else if (tweak[7 + (5 * i)] == "2")
@@ -203,8 +200,7 @@ namespace DoNotSpy78
 			  			{
 			  				if (tweak[7] == "1")
 			  				{
-			  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
-				  				byte[] myBytes = lol;
+			  					byte[] myBytes = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 								Microsoft.Win32.Registry.SetValue(tweak[2], tweak[3], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 			  				}
 			  				else if (tweak[7] == "2")
@@ -234,8 +230,7 @@ namespace DoNotSpy78
 								{			
 				  					if (tweak[7] == "1")
 					  				{
-					  					byte[] lol = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
-						  				byte[] myBytes = lol;
+					  					byte[] myBytes = regdata.Select(digit => Convert.ToByte(digit.ToString(), CultureInfo.InvariantCulture)).ToArray();
 										Microsoft.Win32.Registry.SetValue(fallbackPath, tweak[3], myBytes, Microsoft.Win32.RegistryValueKind.Binary);			
 					  				}
 					  				else if (tweak[7] == "2")

@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using Microsoft.Win32;
 using DoNotSpy78.service;
-using DoNotSpy78.@global;
 
 namespace DoNotSpy78.@global
 {

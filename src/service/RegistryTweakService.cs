@@ -191,8 +191,7 @@ namespace DoNotSpy78.service
                             
                             if(status == null)
                             {
-                                var status2 = _registryService.SettingIsEnabled(registryTweak.RegistrySettings[i].RegistryKey, registryTweak.RegistrySettings[i].RegistryValue, registryTweak.RegistrySettings[i].ValueDataEnabled.ToString(), registryTweak.RegistrySettings[i].ValueDataDisabled.ToString());
-                                currentSettingStatus[i] = status2;
+                                currentSettingStatus[i] = _registryService.SettingIsEnabled(registryTweak.RegistrySettings[i].RegistryKey, registryTweak.RegistrySettings[i].RegistryValue, registryTweak.RegistrySettings[i].ValueDataEnabled.ToString(), registryTweak.RegistrySettings[i].ValueDataDisabled.ToString());
                             }
                             else
                             {
@@ -321,7 +320,7 @@ namespace DoNotSpy78.service
         }
 
         // for button pressed and silent applying
-        public void ApplySettings(bool silent, ref TreeView treeView, ref ListView listView, AssemblyInfo aI)
+        public void ApplySettings(bool silent, ref TreeView treeView, ref ListView listView, AssemblyInfo assemblyInfo)
         {
             try
             {
@@ -443,7 +442,7 @@ namespace DoNotSpy78.service
 
                     if (!silent && Form1.Licman.LicenseIsPro)
                     {
-                        _xmlSettingsService.SaveCurrentSettings(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml"), aI);
+                        _xmlSettingsService.SaveCurrentSettings(Path.Combine(Application.StartupPath, "DoNotSpy78-Settings.xml"), assemblyInfo);
                     }
 
                     if (!silent)
